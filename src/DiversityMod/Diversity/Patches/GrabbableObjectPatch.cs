@@ -1,0 +1,41 @@
+using Diversity.Misc;
+using HarmonyLib;
+using System.Linq;
+using UnityEngine;
+
+namespace Diversity.Patches
+{
+    [HarmonyPatch(typeof(GrabbableObject))]
+    internal class GrabbableObjectPatch
+    {
+        // --- Patches GrabbableObject to improve Blob interactions --- //
+        static float interval = 0f;
+
+        // Used to remove a prop if it gets picked up
+        [HarmonyPatch(typeof(GrabbableObject), nameof(GrabbableObject.Update))]
+        [HarmonyPrefix]
+        static void Update(GrabbableObject __instance)
+        {
+            interval += Time.deltaTime;
+            if (interval >= 0.25f)
+            {
+                // When things are being grabbed
+                foreach (PullObjects object2 in StartOfRoundRevamp.Instance.currentBlobs.ToList())
+                {
+                    // Make sure nothing is null
+                    if (object2 == null) return;
+                    if (object2.gameObject == null) return;
+                    var distance = Vector3.Distance(__instance.transform.position, object2.transform.position);
+
+                    // When it grabs a prop, but its not pulling it in
+                    if (object2.props.Contains(__instance.gameObject) && distance > 1f)
+                    {
+                        // Remove it
+                        object2.props.Remove(__instance.gameObject);
+                    }
+                }
+                interval = 0f;
+            }
+        }
+    }
+}
