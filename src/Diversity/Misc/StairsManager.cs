@@ -158,34 +158,7 @@ namespace Diversity.Misc
                 // Check if the player is dead
                 if (player.isPlayerDead)
                 {
-                    lowAmbienceSource.Stop();
-                    midAmbienceSource.Stop();
-                    highAmbienceSource.Stop();
-                    shortAmbienceSource.Stop();
-                    
-                    rumbleSource.Stop();
-                    
-                    if (!playerReset)
-                    {
-                        if (player == StartOfRound.Instance.localPlayerController)
-                        {
-                            HUDManagerRevamp.Instance.shakeIntensity = 0f;
-                            HUDManagerRevamp.Instance.cameraFSPass.enabled = false;
-                            HUDManager.Instance.HideHUD(false);
-                            SoundManager.Instance.ambienceAudio.gameObject.SetActive(true);
-                            SoundManager.Instance.ambienceAudioNonDiagetic.gameObject.SetActive(true);
-                            helmetContainer.transform.Find("ScavengerHelmet").gameObject.SetActive(true); 
-                        }
-
-                        // this is acceptable so people don't have to re-join the lobby after the level.
-                        var script = player.gameObject.GetComponent<PlayerRevamp>();
-                        if (script)
-                        {
-                            script.inStairs = false;
-                        }
-
-                        playerReset = true;
-                    }
+                    ResetPlayer();
                 }
                 
                 if (player == StartOfRound.Instance.localPlayerController)
@@ -247,6 +220,63 @@ namespace Diversity.Misc
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Undoes the stairs' effects on the player, on death or on leaving
+        /// </summary>
+        private void ResetPlayer()
+        {
+            lowAmbienceSource.Stop();
+            midAmbienceSource.Stop();
+            highAmbienceSource.Stop();
+            shortAmbienceSource.Stop();
+            
+            rumbleSource.Stop();
+            mainSource.Stop();
+            
+            if (!playerReset)
+            {
+                if (player == StartOfRound.Instance.localPlayerController)
+                {
+                    HUDManagerRevamp.Instance.shakeIntensity = 0f;
+                    HUDManagerRevamp.Instance.cameraFSPass.enabled = false;
+                    HUDManager.Instance.HideHUD(false);
+                    SoundManager.Instance.ambienceAudio.gameObject.SetActive(true);
+                    SoundManager.Instance.ambienceAudioNonDiagetic.gameObject.SetActive(true);
+                    helmetContainer.transform.Find("ScavengerHelmet").gameObject.SetActive(true); 
+                }
+
+                // this is acceptable so people don't have to re-join the lobby after the level.
+                var script = player.gameObject.GetComponent<PlayerRevamp>();
+                if (script)
+                {
+                    script.inStairs = false;
+                }
+
+                playerReset = true;
+            }
+        }
+
+        /// <summary>
+        /// Called by the triggers at each end of the flight: one floor deeper going down, one up going up
+        /// </summary>
+        public void ChangeFloor(bool up)
+        {
+            goingUp = up;
+            if (!goingUp && floor >= maxFloor)
+            {
+                // EXIT Floor: back to the facility's main entrance
+                floor = 1;
+                SetFloor();
+                ResetPlayer();
+                player.TeleportPlayer(RoundManager.FindMainEntrancePosition(true));
+                Diversity.mls.LogMessage("Left the stairs.");
+                return;
+            }
+
+            floor = goingUp ? Math.Max(1, floor - 1) : floor + 1;
+            SetFloor();
         }
 
         public void SetFloor()

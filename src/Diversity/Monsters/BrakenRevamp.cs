@@ -1,12 +1,10 @@
 using BepInEx;
 using BepInEx.Configuration;
-using DunGen;
 using GameNetcodeStuff;
 using HarmonyLib;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.AI;

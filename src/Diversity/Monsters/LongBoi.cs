@@ -6,16 +6,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Diversity.Misc;
 using Diversity.Monsters;
-using DunGen;
 using GameNetcodeStuff;
 using HarmonyLib;
-using Unity.Collections;
 using Unity.Netcode;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
 using Diversity.Player;
-using UnityEngine.SocialPlatforms;
 
 namespace Diversity.Monsters;
 
