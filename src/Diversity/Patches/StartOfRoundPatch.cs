@@ -176,7 +176,7 @@ namespace Diversity.Patches
                 if (player != null) {
                     PlayerRevamp comp = player.gameObject.GetComponent<PlayerRevamp>();
                     if (!comp) return;
-                    comp.conditions.ToList().Clear();
+                    comp.conditions.Clear();
                     comp.updated = false;
                     player.playerBodyAnimator.SetBool("Limp", false);
 
