@@ -80,7 +80,7 @@ public class BrakenRevamp : NetworkBehaviour
         foreach (PlayerControllerB player in StartOfRound.Instance.allPlayerScripts.ToList())
         {
             if (player == null) { return; }
-            if (player.isPlayerDead || !player.isPlayerControlled) { return; }
+            if (player.isPlayerDead || !player.isPlayerControlled) { continue; }
             float distance = Vector3.Distance(player.transform.position, transform.position);
             PlayerRevamp playerRevamp = player.gameObject.GetComponent<PlayerRevamp>();
             if (distance <= Configuration.brakenRange.Value)
@@ -103,7 +103,7 @@ public class BrakenRevamp : NetworkBehaviour
                         }
 
                         RadarBoosterItem booster = item.GetComponent<RadarBoosterItem>();
-                        if (!booster) { return; }
+                        if (!booster) { continue; }
                         if (booster.radarEnabled)
                         {
                             booster.EnableRadarBooster(false);
@@ -296,7 +296,8 @@ public class BrakenRevamp : NetworkBehaviour
                 animator.SetBool("on", false);
                 yield return new WaitForSeconds(UnityEngine.Random.Range(60f, 120f));
                 StartOfRoundRevamp.Instance.affectedLights.Remove(light);
-                animator.SetBool("on", true);
+                if (!roundM.powerOffPermanently)
+                    animator.SetBool("on", true);
             }
         }
     }
