@@ -677,6 +677,7 @@ public class LongBoiAI : EnemyAI
     private Vector3 FindPositionOutOfLOS(float maxDistance = 50f)
     {
         Vector3 forward = transform.right;
+        checkIfNotInLOS.Clear();
         var distance = Vector3.Distance(transform.position, hauntingPlayer.transform.position);
         List<GameObject> list = allAINodes.OrderBy(x => UnityEngine.Random.value).ToList();
         for (int i = 0; i < list.Count; i++)
