@@ -376,6 +376,12 @@ namespace Diversity.Misc
                             walkerJumpscare.triggered = false;
                         }
                     }
+                    else
+                    {
+                        stairJumpscare.triggered = true;
+                        wallJumpscare.triggered = true;
+                        walkerJumpscare.triggered = true;
+                    }
 
                     string ambienceLevelLog = "None";
                     if (ambienceLevel == 0) { ambienceLevelLog = "None"; }
