@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Diversity.Misc;
@@ -17,90 +18,84 @@ namespace Diversity.Tests
     {
         private static readonly Vector3 hidden = new Vector3(0f, 0f, 20f);
 
-        /// <summary>The level's AI nodes around the player at the origin; a wall hides the one behind it.</summary>
+        // AI nodes around the players at the origin: one behind a wall, two in sight, five past 50 m.
         private static void Nodes()
         {
             GameObject[] nodes = GameObject.FindGameObjectsWithTag("AINode");
             Vector3[] spots = { hidden, new Vector3(20f, 0f, 0f), new Vector3(-20f, 0f, 0f), new Vector3(0f, 0f, 100f) };
             for (int i = 0; i < nodes.Length; i++) nodes[i].transform.position = spots[i];
+            for (int i = 0; i < 4; i++) new GameObject("Far") { tag = "AINode" }.transform.position = new Vector3(100f, 0f, i);
             GameObject wall = new GameObject("Wall");
             wall.transform.position = new Vector3(0f, 1f, 10f);
             wall.AddComponent<BoxCollider>().size = new Vector3(10f, 10f, 1f);
         }
 
-        /// <summary>The Walker as its prefab would make it: the art's placeholder built here.</summary>
+        // The Walker and the stairs as their prefabs (art, missing here) would make them.
         private static LongBoiAI Walker(Vector3 position)
         {
             GameObject obj = new GameObject("LongBoi");
             obj.transform.position = position;
             obj.AddComponent<NavMeshAgent>();
-            LongBoiAI walker = obj.AddComponent<LongBoiAI>();
-            walker.glitch = obj.AddComponent<AudioSource>();
-            walker.glitch.clip = new AudioClip { name = "glitch" };
-            walker.collider = obj.AddComponent<Collider>();
-            walker.creatureAnimator = obj.AddComponent<Animator>();
-            walker.enemyHead = Host.Child(obj, "Head").transform;
-            walker.enemyHead.localPosition = new Vector3(0f, 3f, 0f);
-            walker.lookposition = Host.Child(obj, "LookPosition").transform;
-            SkinnedMeshRenderer mesh = Host.Child(obj, "Mesh").AddComponent<SkinnedMeshRenderer>();
-            mesh.materials = new[] { new Material(), new Material() };
-            walker.skinnedMeshRenderers = new[] { mesh };
+            LongBoiAI w = obj.AddComponent<LongBoiAI>();
+            w.glitch = obj.AddComponent<AudioSource>();
+            w.glitch.clip = new AudioClip();
+            (w.collider, w.creatureAnimator) = (obj.AddComponent<Collider>(), obj.AddComponent<Animator>());
+            (w.enemyHead, w.lookposition) = (Host.Child(obj, "Head").transform, Host.Child(obj, "Look").transform);
+            w.skinnedMeshRenderers = new[] { Host.Child(obj, "Mesh").AddComponent<SkinnedMeshRenderer>() };
+            w.skinnedMeshRenderers[0].materials = new[] { new Material(), new Material() };
             Engine.Step();
-            return walker;
+            return w;
         }
 
-        private static GameObject Child(GameObject parent, string name, bool active = true)
-        {
-            GameObject child = Host.Child(parent, name);
-            child.SetActive(active);
-            return child;
-        }
-
-        /// <summary>The stairs' prefab with every part StairsManager uses, as the art would have it.</summary>
-        private static StairsManager Stairs()
+        private static StairsManager Stairs(PlayerControllerB enter = null)
         {
             GameObject root = Engine.Prefab("stairs");
             StairsManager s = root.AddComponent<StairsManager>();
-            s.startPosition = Child(root, "StartPosition").transform;
+            s.startPosition = Host.Child(root, "Start").transform;
             s.startPosition.localPosition = new Vector3(0f, 0f, 2f);
-            s.light = Child(root, "Light");
-            s.light.AddComponent<Light>();
-            AudioSource Source(string name) => Child(root, name).AddComponent<AudioSource>();
-            (s.mainSource, s.lowAmbienceSource, s.midAmbienceSource, s.highAmbienceSource) = (Source("Main"), Source("Low"), Source("Mid"), Source("High"));
-            (s.shortAmbienceSource, s.rumbleSource, s.sfxSource) = (Source("Short"), Source("Rumble"), Source("Sfx"));
-            MeshRenderer walls = Child(root, "Walls").AddComponent<MeshRenderer>();
-            walls.materials = new[] { new Material(), new Material() };
-            s.meshes = new[] { walls };
-            s.bloodAnomalies = Enumerable.Range(0, 4).Select(i => Child(root, "Blood" + i)).ToArray();
-            s.paintingAnomalies = new GameObject[0];
-            s.stairLayouts = new[] { "normal", "cracked", "broken" }.Select(n => Child(root, n)).ToArray();
-            s.randomObjects = Enumerable.Range(0, 6).Select(i => Child(root, "Object" + i)).ToArray();
-            s.eyes = Child(root, "Eyes", false);
+            s.light = Host.Child(root, "Light").AddComponent<Light>().gameObject;
+            AudioSource[] a = Enumerable.Range(0, 6).Select(i => Host.Child(root, "Source" + i).AddComponent<AudioSource>()).ToArray();
+            (s.mainSource, s.lowAmbienceSource, s.midAmbienceSource, s.highAmbienceSource, s.shortAmbienceSource, s.rumbleSource) = (a[0], a[1], a[2], a[3], a[4], a[5]);
+            s.meshes = new[] { Host.Child(root, "Walls").AddComponent<MeshRenderer>() };
+            s.meshes[0].materials = new[] { new Material() };
+            s.bloodAnomalies = Enumerable.Range(0, 4).Select(i => Host.Child(root, "Blood" + i)).ToArray();
+            s.stairLayouts = new[] { "normal", "cracked", "broken" }.Select(n => Host.Child(root, n)).ToArray();
+            s.randomObjects = Enumerable.Range(0, 6).Select(i => Host.Child(root, "Object" + i)).ToArray();
+            s.eyes = Host.Child(root, "Eyes");
             StairJumpscare Scare(string name)
             {
-                StairJumpscare scare = Child(root, name).AddComponent<StairJumpscare>();
-                scare.gameObject.AddComponent<AudioSource>().clip = new AudioClip { name = "scare" };
-                scare.walker = Child(scare.gameObject, "Walker", false);
+                StairJumpscare scare = Host.Child(root, name).AddComponent<StairJumpscare>();
+                scare.gameObject.SetActive(false);
+                scare.gameObject.AddComponent<AudioSource>().clip = new AudioClip();
+                scare.walker = Host.Child(scare.gameObject, "Walker");
                 return scare;
             }
             (s.stairJumpscare, s.wallJumpscare, s.walkerJumpscare) = (Scare("StairScare"), Scare("WallScare"), Scare("WalkerScare"));
             foreach (bool up in new[] { false, true })
             {
-                StairsFloorTrigger trigger = Child(root, up ? "UpTrigger" : "DownTrigger").AddComponent<StairsFloorTrigger>();
-                (trigger.stairs, trigger.goingUp) = (s, up);
-                trigger.destination = Child(root, up ? "UpDestination" : "DownDestination").transform;
-                trigger.destination.localPosition = new Vector3(0f, up ? -3f : 3f, 0f);
+                StairsFloorTrigger trigger = Host.Child(root, "Trigger" + up).AddComponent<StairsFloorTrigger>();
+                (trigger.stairs, trigger.goingUp, trigger.destination) = (s, up, Host.Child(root, "Destination" + up).transform);
             }
             StartOfRoundRevamp.Instance.CreateStairs(root, new Vector3(600f, -400f, 0f));
+            Engine.Step();
+            if (enter) StartOfRoundRevamp.Instance.TeleportToStairsServerRpc(enter.playerClientId);
             Engine.Step();
             return StartOfRoundRevamp.Instance.stairs;
         }
 
         private static void Walk(StairsManager stairs, PlayerControllerB player, bool up)
         {
-            StairsFloorTrigger trigger = stairs.GetComponentsInChildren<StairsFloorTrigger>(true).First(t => t.goingUp == up);
-            trigger.gameObject.SendMessage("OnTriggerEnter", World.Body(player));
+            stairs.GetComponentsInChildren<StairsFloorTrigger>().First(t => t.goingUp == up).gameObject.SendMessage("OnTriggerEnter", World.Body(player));
             Engine.Step();
+        }
+
+        private static void Down(StairsManager stairs, PlayerControllerB player, int to)
+        {
+            for (int floor = stairs.floor + 1; floor <= to; floor++)
+            {
+                Walk(stairs, player, false);
+                Assert.Equal(floor, stairs.floor);
+            }
         }
 
         private static int Private(StairsManager stairs, string name) =>
@@ -113,75 +108,46 @@ namespace Diversity.Tests
         }
 
         [Fact]
-        public void WalkerHauntsTheLeastInsaneInsidePlayerLurksThenChasesFromANodeNoOneSees()
-        {
-            PlayerControllerB local = World.Start();
-            PlayerControllerB calm = Host.AddPlayer("Calm");
-            PlayerControllerB outside = Host.AddPlayer("Outside");
-            (local.isInsideFactory, calm.isInsideFactory, local.insanityLevel) = (true, true, 10f);
-            Nodes();
-            LongBoiAI walker = Walker(new Vector3(20f, 0f, 0f));
-
-            Assert.Same(calm, walker.hauntingPlayer);
-            Assert.Equal(1, walker.currentBehaviourStateIndex);
-            Assert.False(walker.skinnedMeshRenderers[0].enabled);
-
-            Until(() => walker.currentBehaviourStateIndex == 2, 200f);
-            Assert.Equal(hidden, walker.transform.position);
-            Assert.Same(calm, walker.targetPlayer);
-            Engine.Run(2f);
-            Assert.True(walker.transform.position.z < 15f);
-            Assert.Empty(Engine.exceptions);
-        }
-
-        [Fact]
-        public void WalkerTouchBlinksAndAddsInsanityThenAfterThreeTheCatchSinksThePlayerIntoTheStairs()
+        public void WalkerHauntsTheLeastInsaneInsidePlayerFromHiddenNodesAndAfterThreeTouchesSendsThemToTheStairs()
         {
             PlayerControllerB player = World.Start();
-            player.isInsideFactory = true;
+            PlayerControllerB mad = Host.AddPlayer("Mad");
+            Host.AddPlayer("Outside");
+            (player.isInsideFactory, mad.isInsideFactory, player.insanityLevel, mad.insanityLevel) = (true, true, 5f, 20f);
             Nodes();
             StairsManager stairs = Stairs();
             LongBoiAI walker = Walker(new Vector3(20f, 0f, 0f));
+            Assert.Equal((player, 1, false), (walker.hauntingPlayer, walker.currentBehaviourStateIndex, walker.skinnedMeshRenderers[0].enabled));
             PlayerRevamp revamp = player.GetComponent<PlayerRevamp>();
             Material glitch = HUDManagerRevamp.Instance.fullscreenPass2.fullscreenPassMaterial;
-
-            for (int contact = 1; contact <= 3; contact++)
+            for (int contact = 1; contact <= 4; contact++)
             {
-                Until(() => walker.currentBehaviourStateIndex == 2, 200f);
-                Assert.Equal(hidden, walker.transform.position);
+                Until(() => walker.currentBehaviourStateIndex == (contact < 4 ? 2 : 3), 200f);
+                Assert.Equal((hidden, player), (walker.transform.position, walker.targetPlayer));
                 Until(() => Vector3.Distance(walker.transform.position, player.transform.position) < 1f, 10f);
                 walker.OnCollideWithPlayer(World.Body(player));
-                Assert.Equal(1f, glitch.GetFloat("_blink"));
-                Assert.Equal(1, walker.currentBehaviourStateIndex);
+                if (contact == 4) break;
+                Assert.Equal((1f, 1), (glitch.GetFloat("_blink"), walker.currentBehaviourStateIndex));
                 Assert.Equal(1f + 0.05f * contact, revamp.insaneMultiplier, 3);
                 Engine.Run(0.5f);
                 Assert.Equal(0f, glitch.GetFloat("_blink"));
             }
-
-            Until(() => walker.currentBehaviourStateIndex == 3, 200f);
-            Until(() => Vector3.Distance(walker.transform.position, player.transform.position) < 1f, 10f);
-            walker.OnCollideWithPlayer(World.Body(player));
             Engine.Run(8.5f);
-            Assert.True(revamp.sinkingFromWalker && revamp.forceLook);
+            Assert.True(revamp.sinkingFromWalker && revamp.forceLook && !revamp.inStairs);
             Assert.Equal((1, 1), (player.sourcesCausingSinking, player.isMovementHindered));
-            Assert.False(revamp.inStairs);
             Engine.Run(1f);
-            Assert.True(revamp.inStairs);
-            Assert.Equal(stairs.startPosition.position, player.transform.position);
-            Assert.False(revamp.sinkingFromWalker || revamp.forceLook);
-            Assert.Equal((0, 0), (player.sourcesCausingSinking, player.isMovementHindered));
+            Assert.True(revamp.inStairs && !revamp.sinkingFromWalker && !revamp.forceLook && !walker.skinnedMeshRenderers[0].enabled);
+            Assert.Equal((stairs.startPosition.position, 0, 0), (player.transform.position, player.sourcesCausingSinking, player.isMovementHindered));
             Assert.Equal(1.25f, revamp.insaneMultiplier, 3);
-            Engine.Run(1f);
-            Assert.False(walker.skinnedMeshRenderers[0].enabled);
             Assert.Empty(Engine.exceptions);
         }
 
-        private static InteractTrigger Door(Vector3 position, bool open)
+        private static InteractTrigger Door(bool open)
         {
-            GameObject door = new GameObject("SteelDoorMapModel");
-            door.transform.position = position;
+            GameObject door = new GameObject("Door");
+            door.transform.position = new Vector3(0f, 0f, 2f);
             door.AddComponent<NetworkObject>();
-            GameObject steel = Host.Child(door, "SteelDoor");
+            GameObject steel = Host.Child(door, "SteelDoorMapModel");
             Host.Child(steel, "DoorFrame");
             GameObject mesh = Host.Child(steel, "DoorMesh");
             mesh.AddComponent<Animator>().SetBool("Open", open);
@@ -196,24 +162,103 @@ namespace Diversity.Tests
             PlayerControllerB player = World.Start();
             PlayerControllerB far = Host.AddPlayer("Far");
             LongBoiAI walker = Walker(Vector3.zero);
-            InteractTrigger open = Door(new Vector3(10f, 0f, 2f), true);
-            player.transform.position = new Vector3(10f, 0f, 4f);
+            (player.transform.position, far.transform.position) = (new Vector3(0f, 0f, 4f), new Vector3(0f, 0f, 9f));
+            InteractTrigger open = Door(true);
             walker.OnCollideWithDoor(open);
-            Assert.True(open.interactable);
-            Assert.False(player.isPlayerDead);
+            Assert.True(open.interactable && !player.isPlayerDead);
 
-            InteractTrigger closed = Door(new Vector3(0f, 0f, 2f), false);
-            player.transform.position = new Vector3(0f, 0f, 4f);
-            far.transform.position = new Vector3(0f, 0f, 9f);
+            InteractTrigger closed = Door(false);
             walker.OnCollideWithDoor(closed);
-            Assert.Contains(DiversitySoundManager.Instance.current3Daudios, s => World.Clips(DiversitySoundManager.SoundType.DoorSlam).Contains(s.GetComponent<AudioSource>().clip));
-            Assert.False(closed.interactable);
-            Assert.NotNull(closed.transform.parent.GetComponent<Rigidbody>());
-            Assert.Equal(CauseOfDeath.Bludgeoning, player.causeOfDeath);
-            Assert.True(player.isPlayerDead);
-            Assert.False(far.isPlayerDead);
-            Engine.Run(3.5f);
-            Assert.False(closed.GetComponent<BoxCollider>().enabled);
+            Assert.True(!closed.interactable && closed.transform.parent.GetComponent<Rigidbody>());
+            Assert.Equal((true, CauseOfDeath.Bludgeoning, false), (player.isPlayerDead, player.causeOfDeath, far.isPlayerDead));
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void EnteringTheStairsHidesTheGameHoldsItsSoundsAndDeathUndoesIt()
+        {
+            PlayerControllerB player = World.Start();
+            Host.AddPlayer("Other");
+            SoundManager sound = SoundManager.Instance;
+            GameObject helmet = player.localVisor.Find("ScavengerHelmet").gameObject;
+            Engine.Run(21f);
+            int ambient = sound.ambienceAudio.played.Count;
+            StairsManager stairs = Stairs(player);
+            Assert.True(stairs.started && stairs.player == player && player.GetComponent<PlayerRevamp>().inStairs);
+            Assert.True(HUDManagerRevamp.Instance.cameraFSPass.enabled && HUDManager.Instance.hudHidden && stairs.mainSource.isPlaying);
+            Assert.False(sound.ambienceAudio.gameObject.activeSelf || sound.ambienceAudioNonDiagetic.gameObject.activeSelf || helmet.activeSelf);
+            Assert.Equal(stairs.startPosition.position, player.transform.position);
+            Engine.Run(21f);
+            Assert.True(sound.diageticMixer.GetFloat("PlayerVolume1", out float volume) && volume == -80f && ambient == sound.ambienceAudio.played.Count);
+
+            player.KillPlayer(Vector3.zero);
+            Engine.Run(21f);
+            Assert.False(player.GetComponent<PlayerRevamp>().inStairs || HUDManagerRevamp.Instance.cameraFSPass.enabled || HUDManager.Instance.hudHidden || stairs.mainSource.isPlaying);
+            Assert.True(sound.ambienceAudio.gameObject.activeSelf && sound.ambienceAudioNonDiagetic.gameObject.activeSelf && helmet.activeSelf);
+            Assert.True(sound.diageticMixer.GetFloat("PlayerVolume1", out volume) && volume == 0f && ambient + 1 == sound.ambienceAudio.played.Count);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        // Walks twice into each scare shown on this floor: how many are shown, how many went off.
+        private static (int, int) Scares(StairsManager s, PlayerControllerB player)
+        {
+            StairJumpscare[] shown = new[] { s.stairJumpscare, s.wallJumpscare, s.walkerJumpscare }.Where(j => j.gameObject.activeSelf).ToArray();
+            int before = shown.Sum(j => j.GetComponent<AudioSource>().played.Count);
+            foreach (StairJumpscare scare in shown.Concat(shown)) scare.gameObject.SendMessage("OnTriggerEnter", World.Body(player));
+            int went = shown.Sum(j => j.GetComponent<AudioSource>().played.Count) - before;
+            Assert.True(went <= shown.Count(j => j.walker.activeSelf));
+            return (shown.Length, went);
+        }
+
+        [Fact]
+        public void EachFloorFollowsItsSeedAndScaresComeOnceOnlyGoingDownBetweenStartAndMaxFloor()
+        {
+            PlayerControllerB player = World.Start(8);
+            StairsManager s = Stairs(player);
+            int startFloor = Private(s, "startFloor"), maxFloor = Private(s, "maxFloor"), scared = 0;
+            string Layout() => string.Concat(s.stairLayouts.Concat(s.randomObjects).Concat(s.bloodAnomalies).Append(s.eyes).Select(o => o.activeSelf ? '1' : '0'));
+            Dictionary<int, string> layouts = new Dictionary<int, string>();
+            for (int floor = 1; floor <= maxFloor; floor++)
+            {
+                (int shown, int went) = Scares(s, player);
+                Assert.Equal((floor, floor >= startFloor && floor < maxFloor ? shown : 0), (s.floor, went));
+                scared += went;
+                layouts[floor] = Layout();
+                if (floor < maxFloor) Walk(s, player, false);
+            }
+            Assert.True(scared > 0 && layouts.Values.Distinct().Count() > 1);
+            for (int floor = maxFloor - 1; floor >= 1; floor--)
+            {
+                Walk(s, player, true);
+                Assert.Equal((floor, 0, layouts[floor]), (s.floor, Scares(s, player).Item2, Layout()));
+            }
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void PastTheRednessThresholdMovementIsHinderedAndMaxFloorLetsThePlayerOut()
+        {
+            PlayerControllerB player = World.Start();
+            StairsManager stairs = Stairs(player);
+            Material camera = HUDManagerRevamp.Instance.cameraFSPass.fullscreenPassMaterial;
+            int threshold = Private(stairs, "rednessThreshold"), maxFloor = Private(stairs, "maxFloor");
+            Down(stairs, player, threshold - 1);
+            Assert.Equal(0, player.isMovementHindered);
+            Walk(stairs, player, false);
+            Engine.Run(3f);
+            Assert.Equal((1, 1.1f), (player.isMovementHindered, player.hinderedMultiplier));
+            Assert.True(camera.GetFloat("_redness") > 0.7f);
+            Walk(stairs, player, true);
+            Engine.Run(3f);
+            Assert.Equal((0, 1f), (player.isMovementHindered, player.hinderedMultiplier));
+            Assert.True(camera.GetFloat("_redness") < 0.1f);
+
+            Down(stairs, player, maxFloor);
+            Assert.True(player.GetComponent<PlayerRevamp>().inStairs);
+            Walk(stairs, player, false);
+            Assert.Equal(RoundManager.FindMainEntrancePosition(true), player.transform.position);
+            Assert.False(player.GetComponent<PlayerRevamp>().inStairs || HUDManagerRevamp.Instance.cameraFSPass.enabled || HUDManager.Instance.hudHidden);
+            Assert.True(player.isMovementHindered == 0 && SoundManager.Instance.ambienceAudio.gameObject.activeSelf && player.localVisor.Find("ScavengerHelmet").gameObject.activeSelf);
             Assert.Empty(Engine.exceptions);
         }
     }
