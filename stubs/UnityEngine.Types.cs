@@ -117,14 +117,24 @@ namespace UnityEngine
             Math.Abs(target - current) <= maxDelta ? target : current + Math.Sign(target - current) * maxDelta;
     }
 
-    /// <summary>Seeded and deterministic: the same InitState gives the same draws.</summary>
+    /// <summary>Seeded and deterministic: the same InitState gives the same draws; neighbouring seeds give unrelated ones.</summary>
     public static class Random
     {
-        private static System.Random random = new System.Random(0);
-        public static void InitState(int seed) => random = new System.Random(seed);
-        public static float value => (float)random.NextDouble();
+        private static ulong state;
+        public static void InitState(int seed) => state = (ulong)seed;
+
+        // SplitMix64
+        private static ulong Next()
+        {
+            ulong z = state += 0x9E3779B97F4A7C15UL;
+            z = (z ^ (z >> 30)) * 0xBF58476D1CE4E5B9UL;
+            z = (z ^ (z >> 27)) * 0x94D049BB133111EBUL;
+            return z ^ (z >> 31);
+        }
+
+        public static float value => (Next() >> 40) / 16777216f;
         public static float Range(float min, float max) => min + (max - min) * value;
-        public static int Range(int min, int max) => max <= min ? min : random.Next(min, max);
+        public static int Range(int min, int max) => max <= min ? min : min + (int)(Next() % (ulong)(max - min));
         public static Vector3 insideUnitSphere => new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)).normalized * value;
     }
 
