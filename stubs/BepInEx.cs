@@ -47,7 +47,7 @@ namespace BepInEx
 
 namespace BepInEx.Logging
 {
-    public enum LogLevel { Error, Warning, Message, Info, Debug }
+    public enum LogLevel { Error, Message, Info }
 
     public class ManualLogSource
     {
@@ -55,10 +55,8 @@ namespace BepInEx.Logging
         public ManualLogSource(string sourceName) => SourceName = sourceName;
         public void Log(LogLevel level, object data) => Console.WriteLine($"[{level}:{SourceName}] {data}");
         public void LogError(object data) => Log(LogLevel.Error, data);
-        public void LogWarning(object data) => Log(LogLevel.Warning, data);
         public void LogMessage(object data) => Log(LogLevel.Message, data);
         public void LogInfo(object data) => Log(LogLevel.Info, data);
-        public void LogDebug(object data) => Log(LogLevel.Debug, data);
     }
 
     public static class Logger
@@ -72,14 +70,7 @@ namespace BepInEx.Configuration
     public class ConfigEntry<T>
     {
         public T Value { get; set; }
-        public T DefaultValue { get; }
-        public string Description { get; }
-        internal ConfigEntry(T value, T defaultValue, string description)
-        {
-            Value = value;
-            DefaultValue = defaultValue;
-            Description = description;
-        }
+        internal ConfigEntry(T value) => Value = value;
     }
 
     public class ConfigFile
@@ -110,12 +101,12 @@ namespace BepInEx.Configuration
             var found = entries.FirstOrDefault(e => e.section == section && e.key == key);
             if (found.key != null)
             {
-                try { return new ConfigEntry<T>((T)Convert.ChangeType(found.value, typeof(T), CultureInfo.InvariantCulture), defaultValue, description); }
+                try { return new ConfigEntry<T>((T)Convert.ChangeType(found.value, typeof(T), CultureInfo.InvariantCulture)); }
                 catch (FormatException) { entries.Remove(found); }
             }
             entries.Add((section, key, Format(defaultValue), description));
             Save();
-            return new ConfigEntry<T>(defaultValue, defaultValue, description);
+            return new ConfigEntry<T>(defaultValue);
         }
 
         private static string Format(object value) => value is bool b ? (b ? "true" : "false") : Convert.ToString(value, CultureInfo.InvariantCulture);

@@ -6,20 +6,15 @@ using UnityEngine;
 
 namespace LCCutscene
 {
-    public enum Transition { None, Fade }
+    public enum Transition { None }
 
     public class Cutscene
     {
-        public Transform CameraTransform { get; }
         public float Duration { get; }
         public Transition TransitionIn, TransitionOut;
         public bool AllowPlayerDeath = true, AllowPlayerMovement = true;
 
-        public Cutscene(Transform cameraTransform, float duration)
-        {
-            CameraTransform = cameraTransform;
-            Duration = duration;
-        }
+        public Cutscene(Transform cameraTransform, float duration) => Duration = duration;
     }
 
     public class CutsceneManager : MonoBehaviour

@@ -10,8 +10,8 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Audio;
 
-public enum CauseOfDeath { Unknown, Bludgeoning, Strangulation, Mauling }
-public enum ScreenShakeType { Small, Big, Long, VeryStrong }
+public enum CauseOfDeath { Unknown, Bludgeoning, Strangulation }
+public enum ScreenShakeType { Long }
 
 public class EnemyType : ScriptableObject
 {

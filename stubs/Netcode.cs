@@ -19,16 +19,6 @@ namespace Unity.Netcode
     {
         public ulong OwnerClientId;
         public bool IsOwner => true;
-        public bool IsServer => true;
-        public bool IsHost => true;
-        public NetworkObject NetworkObject => GetComponentInParent();
-
-        private NetworkObject GetComponentInParent()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-                if (t.GetComponent<NetworkObject>() is NetworkObject found) return found;
-            return null;
-        }
     }
 
     public class NetworkObject : MonoBehaviour { }

@@ -21,7 +21,6 @@ namespace UnityEngine
         public static Vector3 forward => new Vector3(0, 0, 1);
         public static Vector3 back => new Vector3(0, 0, -1);
         public static Vector3 up => new Vector3(0, 1, 0);
-        public static Vector3 down => new Vector3(0, -1, 0);
         public static Vector3 right => new Vector3(1, 0, 0);
 
         public float sqrMagnitude => x * x + y * y + z * z;
@@ -100,7 +99,6 @@ namespace UnityEngine
         public float r, g, b, a;
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color red => new Color(1, 0, 0);
-        public static Color white => new Color(1, 1, 1);
     }
 
     public static class Mathf
@@ -111,7 +109,6 @@ namespace UnityEngine
         public static int Clamp(int v, int min, int max) => Math.Clamp(v, min, max);
         public static float Clamp01(float v) => Math.Clamp(v, 0f, 1f);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float Max(float a, float b) => Math.Max(a, b);
         public static float Min(float a, float b) => Math.Min(a, b);
         public static float MoveTowards(float current, float target, float maxDelta) =>
             Math.Abs(target - current) <= maxDelta ? target : current + Math.Sign(target - current) * maxDelta;
@@ -194,8 +191,6 @@ namespace UnityEngine
         public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
     }
 
-    public class Shader : Object { }
-
     public class Material : Object
     {
         private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
@@ -213,7 +208,6 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public Material[] materials = new Material[0];
-        public Material material => materials.FirstOrDefault();
     }
 
     public class MeshRenderer : Renderer { }
@@ -231,8 +225,7 @@ namespace UnityEngine
 
     public class AnimationCurve
     {
-        public readonly List<(float time, float value)> keys = new List<(float, float)>();
-        public void AddKey(float time, float value) => keys.Add((time, value));
+        public void AddKey(float time, float value) { }
     }
 
     public class AudioSource : Behaviour

@@ -168,8 +168,6 @@ namespace UnityEngine
         {
             if (routine != null) routine.done = true;
         }
-
-        public void StopAllCoroutines() => Engine.coroutines.Where(c => c.owner == this).ToList().ForEach(c => c.done = true);
     }
 
     public class ScriptableObject : Object
@@ -186,8 +184,6 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
 
         public Transform parent { get => parentTransform; set => SetParent(value); }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
@@ -221,7 +217,6 @@ namespace UnityEngine
 
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public void Translate(Vector3 translation) => position += rotation * translation;
         public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
@@ -263,13 +258,11 @@ namespace UnityEngine
     {
         public static float deltaTime { get; internal set; } = 0.02f;
         public static float time { get; internal set; }
-        public static int frameCount { get; internal set; }
     }
 
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
         public static void LogException(Exception e) => Console.WriteLine("Exception: " + e);
     }
@@ -292,7 +285,6 @@ namespace UnityEngine
         {
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
-            Time.frameCount++;
             List<Behaviour> behaviours = Live().SelectMany(g => g.components).OfType<Behaviour>().ToList();
             foreach (Behaviour b in behaviours.Where(b => !b.started && b.isActiveAndEnabled))
             {
