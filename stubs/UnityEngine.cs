@@ -25,10 +25,9 @@ namespace UnityEngine
         public override string ToString() => $"{name} ({GetType().Name})";
         internal Object Copy() => (Object)MemberwiseClone();
 
-        public static void Destroy(Object obj, float t = 0f)
+        public static void Destroy(Object obj)
         {
             if (!obj) return;
-            if (t > 0f) { Engine.Later(t, () => Destroy(obj)); return; }
             if (obj is GameObject go) go.DestroyTree();
             else if (obj is Transform tr) tr.gameObject.DestroyTree();
             else if (obj is Component c) { c.gameObject.components.Remove(c); c.destroyed = true; }
@@ -273,7 +272,6 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
-        private static readonly List<(float at, Action action)> timers = new List<(float, Action)>();
 
         /// <summary>Exceptions thrown by scripts: logged and swallowed, as Unity does.</summary>
         public static readonly List<Exception> exceptions = new List<Exception>();
@@ -292,11 +290,6 @@ namespace UnityEngine
                 Call(b, "Start");
             }
             foreach (Behaviour b in behaviours.Where(b => b.started && b && b.isActiveAndEnabled)) Call(b, "Update");
-            foreach ((float at, Action action) timer in timers.Where(t => t.at <= Time.time).ToList())
-            {
-                timers.Remove(timer);
-                timer.action();
-            }
             foreach (Coroutine c in coroutines.ToList())
             {
                 if (c.done || !c.owner || !c.owner.gameObject.activeInHierarchy) { c.done = true; coroutines.Remove(c); continue; }
@@ -321,15 +314,12 @@ namespace UnityEngine
         {
             foreach (GameObject g in objects.Where(g => g.transform.parent == null && !g.persistent).ToList()) g.DestroyTree();
             coroutines.Clear();
-            timers.Clear();
             exceptions.Clear();
         }
 
         internal static IEnumerable<GameObject> Live() => objects.ToList().Where(g => g.activeInHierarchy);
         internal static IEnumerable<Component> Find(Type type) =>
             Live().SelectMany(g => g.components).Where(c => type.IsInstanceOfType(c) && (c is not Behaviour b || b.enabled));
-
-        internal static void Later(float seconds, Action action) => timers.Add((Time.time + seconds, action));
 
         internal static void Advance(Coroutine c)
         {
