@@ -1,4 +1,5 @@
 using System.Collections;
+using GameNetcodeStuff;
 using UnityEngine;
 using UnityEngine.Rendering.HighDefinition;
 
@@ -72,7 +73,7 @@ namespace Diversity.Player
             fullscreenPass2.fullscreenPassMaterial.SetFloat("_blindness", blindnessIntensity);
             fullscreenPass2.fullscreenPassMaterial.SetFloat("_concussed", concussedIntensity);
 
-            GameNetcodeStuff.PlayerControllerB player = GameNetworkManager.Instance.localPlayerController;
+            PlayerControllerB player = GameNetworkManager.Instance.localPlayerController;
             if (player && player.gameplayCamera)
             {
                 player.gameplayCamera.transform.localPosition = Random.insideUnitSphere * shakeIntensity;
