@@ -97,6 +97,15 @@ namespace Diversity.Tests
             Engine.Run(3f);
             Assert.Equal(speed, crawler.agent.speed, 0.01);
 
+            // Two thumpers hit close together each recover on their own timers
+            CrawlerAI second = World.Spawn<CrawlerAI>(Vector3.zero);
+            crawler.HitEnemy();
+            Engine.Run(0.5f);
+            second.HitEnemy();
+            Engine.Run(10f);
+            Assert.Equal(speed, crawler.agent.speed, 0.01);
+            Assert.Equal(speed, second.agent.speed, 0.01);
+
             World.With(Configuration.crawlerRevamp, false, () =>
             {
                 CrawlerAI plain = World.Spawn<CrawlerAI>(Vector3.zero);

@@ -10,8 +10,8 @@ public class CrawlerRevamp : MonoBehaviour
     public float currentAgentSpeed = 0f;
     public float currentAgentAcceleration = 0f;
     static float slowAmount = Configuration.crawlerSlowAmount.Value;
-    static float timeElapsed = 0f;
-    static float cooldown = 0f;
+    float timeElapsed = 0f;
+    float cooldown = 0f;
 
     private CrawlerAI crawler;
 
