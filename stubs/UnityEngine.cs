@@ -309,10 +309,10 @@ namespace UnityEngine
             for (int i = 0; i < Math.Round(seconds / deltaTime); i++) Step(deltaTime);
         }
 
-        /// <summary>Unloads the scene: every object but those kept with DontDestroyOnLoad.</summary>
+        /// <summary>Unloads the scene: every object but those kept with DontDestroyOnLoad; prefab assets stay.</summary>
         public static void Reset()
         {
-            foreach (GameObject g in objects.Where(g => g.transform.parent == null && !g.persistent).ToList()) g.DestroyTree();
+            foreach (GameObject g in objects.Where(g => g.transform.parent == null && !g.persistent && !g.prefab).ToList()) g.DestroyTree();
             coroutines.Clear();
             exceptions.Clear();
         }

@@ -253,12 +253,24 @@ namespace Diversity.Tests
             Assert.Equal((0, 1f), (player.isMovementHindered, player.hinderedMultiplier));
             Assert.True(camera.GetFloat("_redness") < 0.1f);
 
-            Down(stairs, player, maxFloor);
-            Assert.True(player.GetComponent<PlayerRevamp>().inStairs);
-            Walk(stairs, player, false);
-            Assert.Equal(RoundManager.FindMainEntrancePosition(true), player.transform.position);
-            Assert.False(player.GetComponent<PlayerRevamp>().inStairs || HUDManagerRevamp.Instance.cameraFSPass.enabled || HUDManager.Instance.hudHidden);
-            Assert.True(player.isMovementHindered == 0 && SoundManager.Instance.ambienceAudio.gameObject.activeSelf && player.localVisor.Find("ScavengerHelmet").gameObject.activeSelf);
+            for (int trip = 1; trip <= 2; trip++)
+            {
+                Down(stairs, player, maxFloor);
+                Assert.True(player.GetComponent<PlayerRevamp>().inStairs);
+                Walk(stairs, player, false);
+                Assert.Equal(RoundManager.FindMainEntrancePosition(true), player.transform.position);
+                Assert.False(player.GetComponent<PlayerRevamp>().inStairs || HUDManagerRevamp.Instance.cameraFSPass.enabled || HUDManager.Instance.hudHidden);
+                Assert.True(player.isMovementHindered == 0 && SoundManager.Instance.ambienceAudio.gameObject.activeSelf && player.localVisor.Find("ScavengerHelmet").gameObject.activeSelf);
+                if (trip == 2) break;
+
+                // Caught again in the same round, by a Walker spawned from the prefab the plug-in registered
+                Assert.True(NetworkManager.Singleton.NetworkConfig.Prefabs.m_Prefabs.First(p => p.Prefab.name == "LongBoi").Prefab);
+                StartOfRoundRevamp.Instance.TeleportToStairsServerRpc(player.playerClientId);
+                Engine.Run(3f);
+                Assert.True(stairs.mainSource.isPlaying && camera.GetFloat("_redness") < 0.1f);
+                Down(stairs, player, threshold);
+                Assert.Equal((1, 1.1f), (player.isMovementHindered, player.hinderedMultiplier));
+            }
             Assert.Empty(Engine.exceptions);
         }
     }

@@ -78,7 +78,7 @@ namespace Diversity.Misc
         private bool isMovementHindered = false;
 
         public PlayerControllerB player = null;
-        private bool playerReset = false;
+        public bool playerReset = false;
 
         private int ambienceLevel = 0; // 0 - ambience disabled, 1 - loud ambience after previous level, 2 - mid ambience after previous level, 3 - quiet ambience after previous level
 

@@ -111,6 +111,7 @@ namespace Diversity.Misc
             stairs.player = player;
             stairs.helmetContainer = player.localVisor.gameObject;
             stairs.started = true;
+            stairs.playerReset = false;
             player.gameObject.GetComponent<PlayerRevamp>().inStairs = true;
             if (player == GameNetworkManager.Instance.localPlayerController)
             {
