@@ -263,7 +263,7 @@ namespace Diversity.Tests
                 Assert.True(player.isMovementHindered == 0 && SoundManager.Instance.ambienceAudio.gameObject.activeSelf && player.localVisor.Find("ScavengerHelmet").gameObject.activeSelf);
                 if (trip == 2) break;
 
-                // Caught again in the same round, by a Walker spawned from the prefab the plug-in registered
+                // Caught again in the same round: the Walker prefab that the plug-in registered outlived the scene load
                 Assert.True(NetworkManager.Singleton.NetworkConfig.Prefabs.m_Prefabs.First(p => p.Prefab.name == "LongBoi").Prefab);
                 StartOfRoundRevamp.Instance.TeleportToStairsServerRpc(player.playerClientId);
                 Engine.Run(3f);
