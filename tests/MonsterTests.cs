@@ -1,3 +1,4 @@
+using System.Linq;
 using Diversity.Misc;
 using Diversity.Monsters;
 using GameNetcodeStuff;
@@ -25,6 +26,7 @@ namespace Diversity.Tests
         public void BlobPullsPropsInAndLetsGoOfACarriedOne()
         {
             PlayerControllerB player = World.Start();
+            Object.Destroy(SpawnBlob(new Vector3(50f, 0f, 0f)).gameObject);
             BlobAI blob = SpawnBlob(Vector3.zero);
             PullObjects pull = blob.GetComponent<PullObjects>();
             Assert.Contains(pull, StartOfRoundRevamp.Instance.currentBlobs);
@@ -43,8 +45,31 @@ namespace Diversity.Tests
             Engine.Run(0.5f);
             Assert.DoesNotContain(prop.gameObject, pull.props);
             prop.isHeld = false;
+            prop.playerHeldBy = null;
             Engine.Run(1f);
             Assert.Equal(new Vector3(5f, 0f, 0f), prop.transform.position);
+
+            // Carried off and dropped at once, it stays where it was dropped
+            GameObject limb = blob.transform.Find("Armature/Limb").gameObject;
+            prop.transform.position = blob.transform.position;
+            limb.SendMessage("OnTriggerEnter", propCollider);
+            prop.isHeld = true;
+            prop.transform.position = new Vector3(0f, 0f, 5f);
+            Engine.Step();
+            prop.isHeld = false;
+            Engine.Run(1f);
+            Assert.Equal(new Vector3(0f, 0f, 5f), prop.transform.position);
+
+            // A blob that crawls off lets go of every prop it was pulling, past a blob that is gone
+            GrabbableObject[] others = Enumerable.Range(0, 12).Select(i => World.Spawn<GrabbableObject>(new Vector3(0.05f * i, 0f, 0f))).ToArray();
+            foreach (GrabbableObject other in others)
+            {
+                other.tag = "PhysicsProp";
+                limb.SendMessage("OnTriggerEnter", other.gameObject.AddComponent<BoxCollider>());
+            }
+            blob.transform.position = new Vector3(0f, 0f, -5f);
+            Engine.Run(0.5f);
+            Assert.Empty(pull.props);
 
             World.With(Configuration.hydrogeneRevamp, false, () => Assert.Null(SpawnBlob(Vector3.zero).GetComponent<PullObjects>()));
             Assert.Empty(Engine.exceptions);

@@ -23,9 +23,13 @@ namespace Diversity.Misc
                     continue;
                 }
 
-                // A prop a player holds is let go of once carried away
+                // A prop a player holds is let go of
                 GrabbableObject item = prop.GetComponent<GrabbableObject>();
-                if (item && (item.isHeld || item.playerHeldBy != null)) continue;
+                if (item && (item.isHeld || item.playerHeldBy != null))
+                {
+                    props.Remove(prop);
+                    continue;
+                }
 
                 prop.transform.position = Vector3.MoveTowards(prop.transform.position, transform.position, pullSpeed * Time.deltaTime);
             }

@@ -1,6 +1,7 @@
 using Diversity.Misc;
 using HarmonyLib;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 namespace Diversity.Patches
@@ -9,22 +10,24 @@ namespace Diversity.Patches
     internal class GrabbableObjectPatch
     {
         // --- Patches GrabbableObject to improve Blob interactions --- //
-        static float interval = 0f;
+        // Each object keeps its own time since its last check
+        static ConditionalWeakTable<GrabbableObject, StrongBox<float>> interval = new ConditionalWeakTable<GrabbableObject, StrongBox<float>>();
 
         // Used to remove a prop if it gets picked up
         [HarmonyPatch(typeof(GrabbableObject), nameof(GrabbableObject.Update))]
         [HarmonyPrefix]
         static void Update(GrabbableObject __instance)
         {
-            interval += Time.deltaTime;
-            if (interval >= 0.25f)
+            StrongBox<float> elapsed = interval.GetOrCreateValue(__instance);
+            elapsed.Value += Time.deltaTime;
+            if (elapsed.Value >= 0.25f)
             {
                 // When things are being grabbed
                 foreach (PullObjects object2 in StartOfRoundRevamp.Instance.currentBlobs.ToList())
                 {
                     // Make sure nothing is null
-                    if (object2 == null) return;
-                    if (object2.gameObject == null) return;
+                    if (object2 == null) continue;
+                    if (object2.gameObject == null) continue;
                     var distance = Vector3.Distance(__instance.transform.position, object2.transform.position);
 
                     // When it grabs a prop, but its not pulling it in
@@ -34,7 +37,7 @@ namespace Diversity.Patches
                         object2.props.Remove(__instance.gameObject);
                     }
                 }
-                interval = 0f;
+                elapsed.Value = 0f;
             }
         }
     }
