@@ -18,12 +18,14 @@ namespace Diversity
             Instance = this;
         }
 
+        [System.Serializable]
         public class SoundAudioClip
         {
             public DiversitySoundManager.SoundType soundType;
             public AudioClip audioClip;
         }
 
+        [System.Serializable]
         public class RandomSoundAudioClip
         {
             public DiversitySoundManager.SoundType soundType;

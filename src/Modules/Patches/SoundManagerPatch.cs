@@ -50,7 +50,7 @@ namespace Diversity.Patches
         private static void Awake(SoundManager __instance)
         {
             DiversitySoundManager diversitySoundManager = __instance.gameObject.GetComponent<DiversitySoundManager>();
-            DiversityAssets diversityAssets = __instance.gameObject.AddComponent<DiversityAssets>();
+            DiversityAssets diversityAssets = __instance.gameObject.GetComponent<DiversityAssets>();
 
             if (!diversitySoundManager)
             {
