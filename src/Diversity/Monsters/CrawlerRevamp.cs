@@ -27,8 +27,8 @@ public class CrawlerRevamp : MonoBehaviour
             {
                 if (timeElapsed < 2f)
                 {
-                    currentAgentSpeed = Mathf.Lerp(currentAgentSpeed - currentAgentSpeed * slowAmount, previousAgentSpeed, timeElapsed / 2f);
-                    currentAgentAcceleration = Mathf.Lerp(currentAgentAcceleration - currentAgentAcceleration * slowAmount, previousAgentAcceleration + 5f, timeElapsed / 2f);
+                    currentAgentSpeed = Mathf.Lerp(previousAgentSpeed - previousAgentSpeed * slowAmount, previousAgentSpeed, timeElapsed / 2f);
+                    currentAgentAcceleration = Mathf.Lerp(previousAgentAcceleration - previousAgentAcceleration * slowAmount, previousAgentAcceleration + 5f, timeElapsed / 2f);
                     timeElapsed += Time.deltaTime;
                 }
                 else
