@@ -151,6 +151,7 @@ public class SoundManager : NetworkBehaviour
 public class TimeOfDay : NetworkBehaviour
 {
     public int profitQuota;
+    private void Awake() { }
     public void SyncNewProfitQuotaClientRpc(int newProfitQuota, int overtimeBonus, int fulfilledQuota) => profitQuota = newProfitQuota;
 }
 

@@ -149,7 +149,7 @@ namespace Diversity.Patches
                 if (__instance.shipAnimator == null) return;
                 Vector3 playerPosition = __instance.shipAnimator.gameObject.transform.position;
                 foreach(var dog in StartOfRoundRevamp.Instance.currentDogs.ToList()) {
-                    if (!dog || dog == null) return;
+                    if (!dog || dog == null) continue;
 
                     float distance = Vector3.Distance(playerPosition, dog.transform.position);
                     if (distance <= 35f) {
@@ -185,14 +185,14 @@ namespace Diversity.Patches
                     player.isMovementHindered = 0;
                     player.hinderedMultiplier = 1f;
 
-                    comp.nearbySounds.ToList().Clear();
-                    DiversitySoundManager.Instance.current3Daudios.ToList().Clear();
-                    StartOfRoundRevamp.Instance.brackenLights.ToList().Clear();
-                    StartOfRoundRevamp.Instance.affectedLights.ToList().Clear();
-                    StartOfRoundRevamp.Instance.steamSounds.ToList().Clear();
-                    StartOfRoundRevamp.Instance.lightBuzz.ToList().Clear();
-                    StartOfRoundRevamp.Instance.currentDogs.ToList().Clear();
-                    StartOfRoundRevamp.Instance.currentBlobs.ToList().Clear();
+                    comp.nearbySounds.Clear();
+                    DiversitySoundManager.Instance.current3Daudios.Clear();
+                    StartOfRoundRevamp.Instance.brackenLights.Clear();
+                    StartOfRoundRevamp.Instance.affectedLights.Clear();
+                    StartOfRoundRevamp.Instance.steamSounds.Clear();
+                    StartOfRoundRevamp.Instance.lightBuzz.Clear();
+                    StartOfRoundRevamp.Instance.currentDogs.Clear();
+                    StartOfRoundRevamp.Instance.currentBlobs.Clear();
 
                     HUDManagerRevamp hudInstance = HUDManager.Instance.gameObject.GetComponent<HUDManagerRevamp>();
                     if (!hudInstance) return;

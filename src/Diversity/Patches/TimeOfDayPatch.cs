@@ -10,6 +10,14 @@ namespace Diversity.Patches
     internal class TimeOfDayPatch
     {
         private static bool firstQuota = true;
+
+        // Each new game starts before its first quota
+        [HarmonyPatch(typeof(TimeOfDay), "Awake")]
+        [HarmonyPostfix]
+        private static void Awake() {
+            firstQuota = true;
+        }
+
         [HarmonyPatch(typeof(TimeOfDay), "SyncNewProfitQuotaClientRpc")]
         [HarmonyPostfix]
         private static void SyncNewProfitQuotaClientRpc() {
