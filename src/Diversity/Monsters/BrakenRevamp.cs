@@ -34,14 +34,14 @@ public class BrakenRevamp : NetworkBehaviour
     {
         foreach (GameObject light in StartOfRoundRevamp.Instance.brackenLights.ToList())
         {
-            if (light == null) { return; }
-            if (light.transform == null) { return; }
+            if (light == null) { continue; }
+            if (light.transform == null) { continue; }
 
             float distance = Vector3.Distance(light.transform.position, transform.position);
             bool affected = false;
             foreach (GameObject allights in StartOfRoundRevamp.Instance.affectedLights.ToList())
             {
-                if (allights == null) { return; }
+                if (allights == null) { continue; }
                 if (allights == light)
                 {
                     affected = true;
@@ -148,7 +148,7 @@ public class BrakenRevamp : NetworkBehaviour
     {
         BreakerBox breaker = FindObjectOfType<BreakerBox>();
         float randomChance = UnityEngine.Random.value; 
-        if (randomChance < Configuration.breakerChance.Value / 100.0f)
+        if (breaker && randomChance < Configuration.breakerChance.Value / 100.0f)
         {
             breaker.SetSwitchesOff();
             breaker.SwitchBreaker(false);
