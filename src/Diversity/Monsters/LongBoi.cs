@@ -486,7 +486,7 @@ public class LongBoiAI : EnemyAI
                 {
                     DiversitySoundManager.PlaySoundBypass(DiversitySoundManager.SoundType.HeartBeat, loop: false, pitch: 1f, pitchRandomness: 0f);
                 }
-                BlinkServerRpc(hauntingLocalPlayer);
+                BlinkServerRpc(true);
                 StopChasingPlayerServerRpc(hauntingPlayer.playerClientId, 1);
                 IncreaseContactAmountServerRpc();
                 AddInsanityToPlayerServerRpc(hauntingPlayer.playerClientId, 0.05f);
@@ -569,6 +569,8 @@ public class LongBoiAI : EnemyAI
 
     [ClientRpc]
     public void BlinkClientRpc(bool ignore = false) {
+        // Only the haunted player blinks unseen
+        ignore = ignore && hauntingLocalPlayer;
         if (IsSeenByLocalPlayer() && !ignore) {
             StartCoroutine(HUDManagerRevamp.Instance.Blink());
             Diversity.mls.LogInfo("Blinking on local client!");
@@ -590,7 +592,7 @@ public class LongBoiAI : EnemyAI
         playerRevamp.sinkingFromWalker = true;
         playerRevamp.forceLook = true;
         playerRevamp.forceLookPosition = enemyHead.position;
-        player.isMovementHindered = 1;
+        player.isMovementHindered++;
         player.hinderedMultiplier = 100f;
         yield return new WaitForSeconds(9);
         if (IsOwner) {
@@ -605,8 +607,8 @@ public class LongBoiAI : EnemyAI
         inSpecialAnimationWithPlayer = null;
         inSpecialAnimation = false;
         playerRevamp.sinkingFromWalker = false;
-        player.isMovementHindered = 0;
-        player.hinderedMultiplier = 0f;
+        player.isMovementHindered--;
+        player.hinderedMultiplier = 1f;
         if (IsOwner) 
         {
             BlinkServerRpc();
