@@ -86,6 +86,7 @@ namespace Diversity.Patches
             audioSource.SetCustomCurve(AudioSourceCurveType.CustomRolloff, curve);
 
             GameObject.Instantiate<GameObject>(brakenScreamAudio);
+            GameObject.Destroy(brakenScreamAudio);
             Diversity.mls.LogInfo("Bracken scream audio created.");
             #endregion
             #region Ship Cutscene
@@ -96,6 +97,7 @@ namespace Diversity.Patches
             if (shipBase.transform.Find("ShipCutscene") == null)
             {
                 cutsceneObject = GameObject.Instantiate<GameObject>(cut);
+                cutsceneObject.name = "ShipCutscene";
 
                 cutsceneObject.transform.SetParent(shipBase.transform);
                 cutsceneObject.transform.localPosition = Vector3.zero + (Vector3.up * 5f);
