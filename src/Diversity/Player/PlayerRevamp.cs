@@ -115,9 +115,12 @@ namespace Diversity.Player
             if (conditions.Contains(fractured))
             {
                 conditions.Remove(fractured);
-                Animator animator = GetHud(fractured).GetComponent<Animator>();
-                animator.SetBool("Visible", false);
-                StartCoroutine(WaitFade(animator));
+                if (player == GameNetworkManager.Instance.localPlayerController)
+                {
+                    Animator animator = GetHud(fractured).GetComponent<Animator>();
+                    animator.SetBool("Visible", false);
+                    StartCoroutine(WaitFade(animator));
+                }
                 AddCondition(broken);
             }
             else if (!conditions.Contains(broken))
