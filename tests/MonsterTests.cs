@@ -34,7 +34,8 @@ namespace Diversity.Tests
             GrabbableObject prop = World.Spawn<GrabbableObject>(new Vector3(0.8f, 0f, 0f));
             prop.tag = "PhysicsProp";
             Collider propCollider = prop.gameObject.AddComponent<BoxCollider>();
-            blob.transform.Find("Armature/Limb").gameObject.SendMessage("OnTriggerEnter", propCollider);
+            GameObject limb = blob.transform.Find("Armature/Limb").gameObject;
+            limb.SendMessage("OnTriggerEnter", propCollider);
             Engine.Run(1f);
             Assert.Contains(prop.gameObject, pull.props);
             Assert.Equal(blob.transform.position, prop.transform.position);
@@ -50,7 +51,6 @@ namespace Diversity.Tests
             Assert.Equal(new Vector3(5f, 0f, 0f), prop.transform.position);
 
             // Carried off and dropped at once, it stays where it was dropped
-            GameObject limb = blob.transform.Find("Armature/Limb").gameObject;
             prop.transform.position = blob.transform.position;
             limb.SendMessage("OnTriggerEnter", propCollider);
             prop.isHeld = true;
@@ -60,7 +60,8 @@ namespace Diversity.Tests
             Engine.Run(1f);
             Assert.Equal(new Vector3(0f, 0f, 5f), prop.transform.position);
 
-            // A blob that crawls off lets go of every prop it was pulling, past a blob that is gone
+            // A blob that crawls off lets go of every prop it was pulling, past a blob that is gone;
+            // thirteen props in all, so that at 50 frames a second a shared timer would check only one
             GrabbableObject[] others = Enumerable.Range(0, 12).Select(i => World.Spawn<GrabbableObject>(new Vector3(0.05f * i, 0f, 0f))).ToArray();
             foreach (GrabbableObject other in others)
             {
