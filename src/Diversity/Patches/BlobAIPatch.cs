@@ -30,11 +30,11 @@ namespace Diversity.Patches
                 foreach (Transform child in __instance.transform.Find("Armature"))
                 {
                     // Add the blob revamp script to it
-                    BlobRevamp pull2 = child.gameObject.GetComponent<BlobRevamp>();
-                    if (!pull2 && child.gameObject.GetComponent<BoxCollider>())
+                    BlobRevamp revamp = child.gameObject.GetComponent<BlobRevamp>();
+                    if (!revamp && child.gameObject.GetComponent<BoxCollider>())
                     {
-                        pull2 = child.gameObject.AddComponent<BlobRevamp>();
-                        pull2.pull = pull;
+                        revamp = child.gameObject.AddComponent<BlobRevamp>();
+                        revamp.pull = pull;
                         Diversity.mls.LogInfo("Adding revamp to blob part!");
                     }
                 }

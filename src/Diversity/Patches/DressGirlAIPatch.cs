@@ -20,8 +20,8 @@ namespace Diversity.Patches
             if (Configuration.dressGirlRevamp.Value)
             {
                 // Add the revamp to the girl
-                DressGirlRevamp pull = __instance.gameObject.GetComponent<DressGirlRevamp>();
-                if (!pull)
+                DressGirlRevamp girl = __instance.gameObject.GetComponent<DressGirlRevamp>();
+                if (!girl)
                 {
                     __instance.gameObject.AddComponent<DressGirlRevamp>();
                     Diversity.mls.LogInfo("Added DressGirlRevamp to: " + __instance.gameObject.name);

@@ -42,9 +42,8 @@ namespace Diversity.Patches
         {
             if (Configuration.brakenRevamp.Value)
             {
-                var ctx = __instance.gameObject.GetComponent<FlashlightRevamp>();
-                var rb = __instance.gameObject.GetComponent<Rigidbody>();
-                if (!ctx)
+                var flashlight = __instance.gameObject.GetComponent<FlashlightRevamp>();
+                if (!flashlight)
                 {
                     __instance.gameObject.AddComponent<FlashlightRevamp>();
                     Diversity.mls.LogInfo("Added FlashlightRevamp to: " + __instance.gameObject.name);

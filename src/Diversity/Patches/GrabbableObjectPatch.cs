@@ -23,18 +23,18 @@ namespace Diversity.Patches
             if (elapsed.Value >= 0.25f)
             {
                 // When things are being grabbed
-                foreach (PullObjects object2 in StartOfRoundRevamp.Instance.currentBlobs.ToList())
+                foreach (PullObjects blob in StartOfRoundRevamp.Instance.currentBlobs.ToList())
                 {
                     // Make sure nothing is null
-                    if (object2 == null) continue;
-                    if (object2.gameObject == null) continue;
-                    var distance = Vector3.Distance(__instance.transform.position, object2.transform.position);
+                    if (blob == null) continue;
+                    if (blob.gameObject == null) continue;
+                    var distance = Vector3.Distance(__instance.transform.position, blob.transform.position);
 
                     // When it grabs a prop, but its not pulling it in
-                    if (object2.props.Contains(__instance.gameObject) && distance > 1f)
+                    if (blob.props.Contains(__instance.gameObject) && distance > 1f)
                     {
                         // Remove it
-                        object2.props.Remove(__instance.gameObject);
+                        blob.props.Remove(__instance.gameObject);
                     }
                 }
                 elapsed.Value = 0f;

@@ -12,7 +12,7 @@ namespace Diversity.Patches
     [HarmonyPatch(typeof(RoundManager))]
     internal class RoundManagerPatch : MonoBehaviour
     {
-        public static GameObject cut = Content.MainAssets.LoadAsset<GameObject>("Assets/custom/diversity/cutscenes/ShipCutscene.prefab");
+        public static GameObject cutscenePrefab = Content.MainAssets.LoadAsset<GameObject>("Assets/custom/diversity/cutscenes/ShipCutscene.prefab");
 
         [HarmonyPatch(typeof(RoundManager), "FinishGeneratingLevel")]
         [HarmonyPostfix]
@@ -44,14 +44,14 @@ namespace Diversity.Patches
             hallways.Add(Content.MainAssets.LoadAsset<GameObject>("Assets/custom/diversity/bracken/rooms/prefabs/hall8.prefab"));
 
             // get component
-            StartOfRoundRevamp sR = StartOfRound.Instance.gameObject.GetComponent<StartOfRoundRevamp>();
-            if (!sR) return;
+            StartOfRoundRevamp startOfRoundRevamp = StartOfRound.Instance.gameObject.GetComponent<StartOfRoundRevamp>();
+            if (!startOfRoundRevamp) return;
 
             #region room generation
-            sR.GenerateRoom(StartOfRound.Instance.randomMapSeed, spawnPos, testroom, hallways, startRoom, endRoom, false);
+            startOfRoundRevamp.GenerateRoom(StartOfRound.Instance.randomMapSeed, spawnPos, testroom, hallways, startRoom, endRoom, false);
             #endregion
             #region stair generation
-            sR.CreateStairs(stairs, stairSpawn);
+            startOfRoundRevamp.CreateStairs(stairs, stairSpawn);
             #endregion
             #region light generation
             // get lights on map to add to list
@@ -62,8 +62,7 @@ namespace Diversity.Patches
                 {
                     if (light.transform.parent.name.StartsWith("HangingLight") || light.transform.parent.name.StartsWith("WallFixtureLight") || light.transform.parent.name.StartsWith("MansionWallLamp") || light.transform.parent.name.StartsWith("Chandelier"))
                     {
-                        GameObject lightObj = light.gameObject;
-                        StartOfRoundRevamp.Instance.brackenLights.Add(lightObj);
+                        StartOfRoundRevamp.Instance.brackenLights.Add(light.gameObject);
                     }
                 }
             }
@@ -96,11 +95,11 @@ namespace Diversity.Patches
             // If the cutscene object isn't a child of the ship yet, create it.
             if (shipBase.transform.Find("ShipCutscene") == null)
             {
-                cutsceneObject = GameObject.Instantiate<GameObject>(cut);
+                cutsceneObject = GameObject.Instantiate<GameObject>(cutscenePrefab);
                 cutsceneObject.name = "ShipCutscene";
 
                 cutsceneObject.transform.SetParent(shipBase.transform);
-                cutsceneObject.transform.localPosition = Vector3.zero + (Vector3.up * 5f);
+                cutsceneObject.transform.localPosition = Vector3.up * 5f;
                 cutsceneObject.transform.localRotation = Quaternion.identity;
             }
             // If the object is a child of the parent
@@ -109,8 +108,8 @@ namespace Diversity.Patches
                 cutsceneObject = shipBase.transform.Find("ShipCutscene").gameObject;
             }
 
-            Transform bruh = cutsceneObject.transform.Find("CutsceneCamera");
-            Cutscene shipCutscene = new Cutscene(bruh, 10f)
+            Transform cutsceneCamera = cutsceneObject.transform.Find("CutsceneCamera");
+            Cutscene shipCutscene = new Cutscene(cutsceneCamera, 10f)
             {
                 TransitionIn = LCCutscene.Transition.None,
                 TransitionOut = LCCutscene.Transition.None,
