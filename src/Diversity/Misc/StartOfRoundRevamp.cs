@@ -21,7 +21,7 @@ namespace Diversity.Misc
         public List<GameObject> lightBuzz = new List<GameObject>();
         public List<MouthDogAI> currentDogs = new List<MouthDogAI>();
         public List<PullObjects> currentBlobs = new List<PullObjects>();
-        public bool dogsLinePLayed = false;
+        public bool dogsLinePlayed = false;
 
         // The Bracken's rooms
         public AudioSource ambience;
@@ -161,7 +161,7 @@ namespace Diversity.Misc
             lightBuzz.Clear();
             currentDogs.Clear();
             currentBlobs.Clear();
-            dogsLinePLayed = false;
+            dogsLinePlayed = false;
 
             foreach (GameObject obj in generated)
             {

@@ -7,7 +7,7 @@ using Diversity.Player;
 using Diversity.Monsters;
 using System.Collections.Generic;
 using System;
-using Rando = UnityEngine.Random;
+using Random = UnityEngine.Random;
 
 namespace Diversity.Patches
 {
@@ -82,11 +82,11 @@ namespace Diversity.Patches
         {
             if (Configuration.speaker.Value)
             {
-                Rando.InitState(__instance.randomMapSeed);
+                Random.InitState(__instance.randomMapSeed);
                 __instance.shipIntroSpeechSFX = DiversitySoundManager.GetRandomAudioClipByType(DiversitySoundManager.SoundType.SpeakerWelcome);
-                Rando.InitState(__instance.randomMapSeed);
+                Random.InitState(__instance.randomMapSeed);
                 __instance.zeroDaysLeftAlertSFX = DiversitySoundManager.GetRandomAudioClipByType(DiversitySoundManager.SoundType.SpeakerDays);
-                Rando.InitState(__instance.randomMapSeed);
+                Random.InitState(__instance.randomMapSeed);
                 __instance.firedVoiceSFX = DiversitySoundManager.GetRandomAudioClipByType(DiversitySoundManager.SoundType.SpeakerEject);
             }
 
@@ -124,11 +124,11 @@ namespace Diversity.Patches
         {
             if (Configuration.speaker.Value)
             {
-                Rando.InitState(__instance.randomMapSeed);
+                Random.InitState(__instance.randomMapSeed);
                 __instance.shipIntroSpeechSFX = DiversitySoundManager.GetRandomAudioClipByType(DiversitySoundManager.SoundType.SpeakerReturn);
-                Rando.InitState(__instance.randomMapSeed);
+                Random.InitState(__instance.randomMapSeed);
                 __instance.zeroDaysLeftAlertSFX = DiversitySoundManager.GetRandomAudioClipByType(DiversitySoundManager.SoundType.SpeakerDays);
-                Rando.InitState(__instance.randomMapSeed);
+                Random.InitState(__instance.randomMapSeed);
                 __instance.firedVoiceSFX = DiversitySoundManager.GetRandomAudioClipByType(DiversitySoundManager.SoundType.SpeakerEject);
             }
         }
@@ -144,7 +144,7 @@ namespace Diversity.Patches
         private static void Update(StartOfRound __instance)
         {
             interval += Time.deltaTime;
-            if (interval >= 1f && !StartOfRoundRevamp.Instance.dogsLinePLayed)
+            if (interval >= 1f && !StartOfRoundRevamp.Instance.dogsLinePlayed)
             {
                 if (__instance.shipAnimator == null) return;
                 Vector3 playerPosition = __instance.shipAnimator.gameObject.transform.position;
@@ -154,10 +154,10 @@ namespace Diversity.Patches
                     float distance = Vector3.Distance(playerPosition, dog.transform.position);
                     if (distance <= 35f) {
                         if (!StartOfRound.Instance.speakerAudioSource.isPlaying && Configuration.speaker.Value) {
-                            Rando.InitState(__instance.randomMapSeed);
+                            Random.InitState(__instance.randomMapSeed);
                             StartOfRound.Instance.speakerAudioSource.PlayOneShot(DiversitySoundManager.GetRandomAudioClipByType(DiversitySoundManager.SoundType.SpeakerDogs));
                             RoundManager.Instance.PlayAudibleNoise(StartOfRound.Instance.speakerAudioSource.transform.position, 40f, 0.9f, 0, StartOfRound.Instance.hangarDoorsClosed, 0);
-                            StartOfRoundRevamp.Instance.dogsLinePLayed = true;
+                            StartOfRoundRevamp.Instance.dogsLinePlayed = true;
                         }
                     }
                 }
