@@ -119,7 +119,7 @@ namespace Diversity.Tests
             LongBoiAI walker = Walker(new Vector3(20f, 0f, 0f));
             Assert.Equal((player, 1, false), (walker.hauntingPlayer, walker.currentBehaviourStateIndex, walker.skinnedMeshRenderers[0].enabled));
             PlayerRevamp revamp = player.GetComponent<PlayerRevamp>();
-            Material glitch = HUDManagerRevamp.Instance.fullscreenPass2.fullscreenPassMaterial;
+            Material glitch = HUDManagerRevamp.Instance.glitchPass.fullscreenPassMaterial;
             for (int contact = 1; contact <= 4; contact++)
             {
                 Until(() => walker.currentBehaviourStateIndex == (contact < 4 ? 2 : 3), 200f);

@@ -270,18 +270,18 @@ public class LongBoiAI : EnemyAI
             if (hauntingLocalPlayer && intensity > 0.1f && (currentBehaviourStateIndex == 2 || currentBehaviourStateIndex == 3) && IsSeenByLocalPlayer() && !hauntingPlayer.isPlayerDead)
             {
                 hauntingPlayer.JumpToFearLevel(intensity);
-                HUDManagerRevamp.Instance.fullscreenPass2.fullscreenPassMaterial.SetFloat("_intensity", intensity * 2);
+                HUDManagerRevamp.Instance.glitchPass.fullscreenPassMaterial.SetFloat("_intensity", intensity * 2);
             }
             else if (!hauntingLocalPlayer && ((currentBehaviourStateIndex == 2 || currentBehaviourStateIndex == 3)) && IsSeenByLocalPlayer() && !StartOfRound.Instance.localPlayerController.isPlayerDead) {
-                HUDManagerRevamp.Instance.fullscreenPass2.fullscreenPassMaterial.SetFloat("_intensity", 0.1f);
+                HUDManagerRevamp.Instance.glitchPass.fullscreenPassMaterial.SetFloat("_intensity", 0.1f);
             }
             else
             {
-                HUDManagerRevamp.Instance.fullscreenPass2.fullscreenPassMaterial.SetFloat("_intensity", 0f);
+                HUDManagerRevamp.Instance.glitchPass.fullscreenPassMaterial.SetFloat("_intensity", 0f);
             }
 
             if (StartOfRound.Instance.localPlayerController.isPlayerDead) {
-                HUDManagerRevamp.Instance.fullscreenPass2.fullscreenPassMaterial.SetFloat("_intensity", 0f);
+                HUDManagerRevamp.Instance.glitchPass.fullscreenPassMaterial.SetFloat("_intensity", 0f);
             }
 
 			if (hauntingLocalPlayer && intensity > 0f && (currentBehaviourStateIndex == 2 || currentBehaviourStateIndex == 3) && IsSeenByLocalPlayer() && !hauntingPlayer.isPlayerDead)

@@ -21,7 +21,7 @@ namespace Diversity.Player
         public GameObject fracturedLegHud;
 
         public FullScreenCustomPass cameraFSPass;
-        public FullScreenCustomPass fullscreenPass2;
+        public FullScreenCustomPass glitchPass;
 
         public float shakeIntensity = 0f;
         public float staticIntensity = 0f;
@@ -43,9 +43,9 @@ namespace Diversity.Player
             CustomPassVolume volume = gameObject.AddComponent<CustomPassVolume>();
             volume.isGlobal = true;
             cameraFSPass = CreatePass("StairsPass", "Assets/custom/diversity/Stairs/StairsCamera.mat", false);
-            fullscreenPass2 = CreatePass("WalkerPass", "Assets/custom/diversity/walker/Glitch.mat", true);
+            glitchPass = CreatePass("WalkerPass", "Assets/custom/diversity/walker/Glitch.mat", true);
             volume.customPasses.Add(cameraFSPass);
-            volume.customPasses.Add(fullscreenPass2);
+            volume.customPasses.Add(glitchPass);
         }
 
         private GameObject CreateHudElement(string name)
@@ -70,8 +70,8 @@ namespace Diversity.Player
         private void Update()
         {
             cameraFSPass.fullscreenPassMaterial.SetFloat("_static", staticIntensity);
-            fullscreenPass2.fullscreenPassMaterial.SetFloat("_blindness", blindnessIntensity);
-            fullscreenPass2.fullscreenPassMaterial.SetFloat("_concussed", concussedIntensity);
+            glitchPass.fullscreenPassMaterial.SetFloat("_blindness", blindnessIntensity);
+            glitchPass.fullscreenPassMaterial.SetFloat("_concussed", concussedIntensity);
 
             PlayerControllerB player = GameNetworkManager.Instance.localPlayerController;
             if (player && player.gameplayCamera)
@@ -85,9 +85,9 @@ namespace Diversity.Player
         /// </summary>
         public IEnumerator Blink()
         {
-            fullscreenPass2.fullscreenPassMaterial.SetFloat("_blink", 1f);
+            glitchPass.fullscreenPassMaterial.SetFloat("_blink", 1f);
             yield return new WaitForSeconds(0.25f);
-            fullscreenPass2.fullscreenPassMaterial.SetFloat("_blink", 0f);
+            glitchPass.fullscreenPassMaterial.SetFloat("_blink", 0f);
         }
     }
 }
