@@ -49,13 +49,6 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object => (T)(object)Engine.Find(typeof(T)).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.Find(typeof(T)).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            List<Component> found = Engine.Find(type).ToList();
-            Array array = Array.CreateInstance(type, found.Count);
-            for (int i = 0; i < found.Count; i++) array.SetValue(found[i], i);
-            return (Object[])array;
-        }
     }
 
     public sealed class GameObject : Object

@@ -39,10 +39,10 @@ public class BrakenRevamp : NetworkBehaviour
 
             float distance = Vector3.Distance(light.transform.position, transform.position);
             bool affected = false;
-            foreach (GameObject allights in StartOfRoundRevamp.Instance.affectedLights.ToList())
+            foreach (GameObject affectedLight in StartOfRoundRevamp.Instance.affectedLights.ToList())
             {
-                if (allights == null) { continue; }
-                if (allights == light)
+                if (affectedLight == null) { continue; }
+                if (affectedLight == light)
                 {
                     affected = true;
                 }
@@ -155,12 +155,12 @@ public class BrakenRevamp : NetworkBehaviour
             breaker.roundManager.SwitchPower(false);
         }
     }
-    public void CheckAnger(BreakerBoxRevamp bhv, RoundManager roundManager, PlayerControllerB player)
+    public void CheckAnger(BreakerBoxRevamp breakerBox, RoundManager roundManager, PlayerControllerB player)
     {
         var angerMax = 3;
-        if (bhv)
+        if (breakerBox)
         {
-            angerMax = bhv.anger;
+            angerMax = breakerBox.anger;
         }
         Diversity.mls.LogInfo($"angerMax: {angerMax}");
         if (angerLevel < angerMax && angerLevel > 0)
@@ -193,10 +193,10 @@ public class BrakenRevamp : NetworkBehaviour
     public IEnumerator DelayVoice(WalkieTalkie[] walkies, AudioClip clip)
     {
         var angerMax = 3;
-        BreakerBoxRevamp bhv = FindObjectOfType<BreakerBoxRevamp>();
-        if (bhv)
+        BreakerBoxRevamp breakerBox = FindObjectOfType<BreakerBoxRevamp>();
+        if (breakerBox)
         {
-            angerMax = bhv.anger;
+            angerMax = breakerBox.anger;
         }
         foreach (WalkieTalkie walkie in walkies)
         {
@@ -237,7 +237,7 @@ public class BrakenRevamp : NetworkBehaviour
         DiversitySoundManager.PlaySound(DiversitySoundManager.SoundType.BrackenScream, true);
         RoundManager.Instance.powerOffPermanently = true;
         RoundManager.Instance.SwitchPower(false);
-        PlayerControllerB[] players = (PlayerControllerB[])FindObjectsOfType(typeof(PlayerControllerB));
+        PlayerControllerB[] players = FindObjectsOfType<PlayerControllerB>();
         foreach (PlayerControllerB player in players)
         {
             player.JumpToFearLevel(1, true);

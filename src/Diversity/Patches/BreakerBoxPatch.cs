@@ -38,7 +38,7 @@ namespace Diversity.Patches
             {
                 if (__instance.isPowerOn)
                 {
-                    var targets = FindObjectsOfType(typeof(FlowermanAI));
+                    var targets = FindObjectsOfType<FlowermanAI>();
                     if (Configuration.brakenRevamp.Value)
                     {
                         foreach (FlowermanAI brakenTarget in targets)
