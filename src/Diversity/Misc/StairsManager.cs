@@ -512,7 +512,7 @@ namespace Diversity.Misc
             
             foreach (GameObject bloodAnomaly in bloodAnomalies)
             {
-                if (UnityEngine.Random.value <= (float)floor / (float)maxFloor)
+                if (UnityEngine.Random.value <= (float)floor / maxFloor)
                 {
                     bloodAnomaly.SetActive(true);
                 } 
@@ -529,19 +529,19 @@ namespace Diversity.Misc
             
             int index = UnityEngine.Random.Range(0, stairLayouts.Length);
 
-            GameObject layout1 = stairLayouts[index];
+            GameObject floorLayout = stairLayouts[index];
             
             foreach (GameObject layout in stairLayouts)
             {
-                if (layout != layout1)
+                if (layout != floorLayout)
                 {
                     layout.SetActive(false);
                 }   
             }
             
-            layout1.SetActive(true);
+            floorLayout.SetActive(true);
 
-            if (layout1.name == "cracked")
+            if (floorLayout.name == "cracked")
             {
                 float eyesRoll = RollChanceWithOffset(383);
                 
@@ -597,18 +597,14 @@ namespace Diversity.Misc
         {
             UnityEngine.Random.InitState(floorSeed);
 
-            float returnValue = Mathf.Clamp(UnityEngine.Random.Range(0.05f, 0.10f) + 0.01f * floor, 0f, maxCap);
-
-            return returnValue;
+            return Mathf.Clamp(UnityEngine.Random.Range(0.05f, 0.10f) + 0.01f * floor, 0f, maxCap);
         }
 
         private float RollChanceWithOffset(int offset)
         {
             UnityEngine.Random.InitState(floorSeed + offset);
 
-            float returnValue = UnityEngine.Random.value;
-            
-            return returnValue;
+            return UnityEngine.Random.value;
         }
 
         public void SetStaticAmount()
