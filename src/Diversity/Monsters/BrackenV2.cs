@@ -24,10 +24,10 @@ namespace Diversity.Monsters
             }
             else if (col.gameObject.name == "RoomCollider")
             {
-                Animator instance = col.gameObject.transform.parent.GetComponent<Animator>();
-                if (!instance) return;
+                Animator roomAnimator = col.gameObject.transform.parent.GetComponent<Animator>();
+                if (!roomAnimator) return;
 
-                instance.SetBool("lights", false);
+                roomAnimator.SetBool("lights", false);
             }
         }
 

@@ -33,7 +33,7 @@ namespace Diversity.Patches
         {
             if (__instance.damagePlayerInterval <= 0f && !__instance.inDroppingOffPlayerAnim)
             {
-                if (!(__instance.stunNormalizedTimer > 0f) && (StartOfRound.Instance.connectedPlayersAmount > 0 || __instance.clingingToPlayer.health > 15 || __instance.singlePlayerSecondChanceGiven))
+                if (__instance.stunNormalizedTimer <= 0f && (StartOfRound.Instance.connectedPlayersAmount > 0 || __instance.clingingToPlayer.health > 15 || __instance.singlePlayerSecondChanceGiven))
                 {
                     if (__instance.clingingToPlayer != null)
                     {

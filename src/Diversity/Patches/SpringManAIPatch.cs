@@ -14,7 +14,7 @@ namespace Diversity.Patches
         {
             if (!__instance.stoppingMovement && __instance.currentBehaviourStateIndex == 1)
             {
-                if (!(__instance.timeSinceHittingPlayer >= 0f))
+                if (__instance.timeSinceHittingPlayer < 0f)
                 {
                     PlayerControllerB playerControllerB = __instance.MeetsStandardPlayerCollisionConditions(other);
                     if (playerControllerB != null)
