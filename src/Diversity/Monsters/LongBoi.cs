@@ -691,7 +691,7 @@ public class LongBoiAI : EnemyAI
                     checkIfNotInLOS.Add(Physics.Linecast(StartOfRound.Instance.allPlayerScripts[j].gameplayCamera.transform.position, list[i].transform.position, StartOfRound.Instance.collidersAndRoomMaskAndDefault));
                 }
             }
-            if (!checkIfNotInLOS.ToList().Contains(false) && checkIfNotInLOS.Count > 0)
+            if (!checkIfNotInLOS.Contains(false) && checkIfNotInLOS.Count > 0)
             {
                 Debug.Log($"Found position with AI nodes within {maxDistance} units.");
                 return RoundManager.Instance.GetNavMeshPosition(list[i].transform.position, navHit);
